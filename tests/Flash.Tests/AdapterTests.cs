@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Flash.Tests
+{
+    /// <summary>
+    /// Drives the plug-in as the host does: the slot's adapter address and the BIN path are typed
+    /// into the Flash window, then the API is called with the slot index.
+    /// </summary>
+    public class AdapterTests
+    {
+        const int Slot = 3;
+
+        static Flash PluginWith(string address, string binPath)
+        {
+            var plugin = new Flash();
+            Form window = plugin.EmbededUIs[0];
+            window.Controls["textBoxAddr" + Slot].Text = address;
+            window.Controls["textBoxBinPath"].Text = binPath;
+            return plugin;
+        }
+
+        static void SetBinPath(Flash plugin, string binPath)
+        {
+            plugin.EmbededUIs[0].Controls["textBoxBinPath"].Text = binPath;
+        }
+
+        /// <summary>
+        /// A new BIN file of whole KB, since the Cheetah reads back whole KB only. Each is new
+        /// because the Promira side leaves its BIN files open.
+        /// </summary>
+        static string BinFile(int seed)
+        {
+            var data = new byte[8 * 1024];
+            new Random(seed).NextBytes(data);
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, data);
+            return path;
+        }
+
+        [Theory]
+        [InlineData("0")]
+        [InlineData("127.0.0.1")]
+        public void WritesTheBinFileAndReadsItBackEqual(string address)
+        {
+            var plugin = PluginWith(address, BinFile(1));
+
+            Assert.Equal(0, plugin.SPIOpen(Slot));
+            Assert.Equal(0, plugin.SPIWriteFile(Slot));
+            Assert.Equal(1, plugin.SPIReadData(Slot));
+            Assert.Equal(0, plugin.SPIClose(Slot));
+        }
+
+        [Theory]
+        [InlineData("0")]
+        [InlineData("127.0.0.1")]
+        public void ReadBackFailsForADifferentOrMissingBinFileAndARewriteErasesFirst(string address)
+        {
+            string first = BinFile(2), second = BinFile(3);
+            var plugin = PluginWith(address, first);
+            Assert.Equal(0, plugin.SPIOpen(Slot));
+            Assert.Equal(0, plugin.SPIWriteFile(Slot));
+
+            SetBinPath(plugin, second);
+            Assert.Equal(-1, plugin.SPIReadData(Slot));
+            SetBinPath(plugin, Path.Combine(Path.GetTempPath(), "flash-test-missing.bin"));
+            Assert.Equal(-1, plugin.SPIReadData(Slot));
+
+            SetBinPath(plugin, second);
+            Assert.Equal(0, plugin.SPIWriteFile(Slot));
+            Assert.Equal(1, plugin.SPIReadData(Slot));
+            Assert.Equal(0, plugin.SPIClose(Slot));
+        }
+
+        [Fact]
+        public void EveryCallRejectsAnIndexOutsideTheSlots()
+        {
+            var plugin = PluginWith("0", BinFile(4));
+
+            foreach (int index in new[] { -1, 9 })
+            {
+                Assert.Equal(-1, plugin.SPIOpen(index));
+                Assert.Equal(-1, plugin.SPIWriteFile(index));
+                Assert.Equal(-1, plugin.SPIReadData(index));
+                Assert.Equal(-1, plugin.SPIClose(index));
+            }
+        }
+
+        [Theory]
+        [InlineData("-1")]
+        [InlineData("300.0.0.1")]
+        [InlineData("")]
+        public void OpenFailsForAnAdapterThatDoesNotOpen(string address)
+        {
+            var plugin = PluginWith(address, BinFile(5));
+
+            Assert.Equal(-1, plugin.SPIOpen(Slot));
+        }
+    }
+}
