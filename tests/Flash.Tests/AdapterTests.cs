@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Windows.Forms;
 using Xunit;
 
 namespace Flash.Tests
@@ -16,9 +15,8 @@ namespace Flash.Tests
         static Flash PluginWith(string address, string binPath)
         {
             var plugin = new Flash();
-            Form window = plugin.EmbededUIs[0];
-            window.Controls["textBoxAddr" + Slot].Text = address;
-            window.Controls["textBoxBinPath"].Text = binPath;
+            plugin.EmbededUIs[0].Controls["textBoxAddr" + Slot].Text = address;
+            SetBinPath(plugin, binPath);
             return plugin;
         }
 
