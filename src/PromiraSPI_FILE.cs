@@ -82,14 +82,14 @@ namespace Flash
         }
 
         /// <summary>
-        /// Always returns 0, whatever blast_bytes_w25p20 did.
+        /// Returns what blast_bytes_w25p20 returns: 0, or -1 if the file cannot be opened or the
+        /// chip stays busy.
         /// </summary>
         public int WriteFileIntoSPI(string fileName)
         {
             int data_io = (int)PromiraSpiIOMode.PS_SPI_IO_STANDARD;
             string filename = fileName;
-            blast_bytes_w25p20(channel, queue, (PromiraSpiIOMode)data_io, filename);
-            return 0;
+            return blast_bytes_w25p20(channel, queue, (PromiraSpiIOMode)data_io, filename);
         }
 
         public int CLOSE()
@@ -164,6 +164,7 @@ namespace Flash
                 index++;
                 dataFile_Length += read_bytes;
             }
+            fs.Close();
 
             byte[] dataWrt = new byte[256 * 128];
             setValue_1D_Array(dataWrt, 256 * 128, 0);
@@ -184,7 +185,7 @@ namespace Flash
             stopwatch_2.Start();
             // Reads whole 32 KB chunks that cover the file. A 40000-byte file gives counts 0 and
             // 1, so 65536 bytes are read.
-            for (int count = 0; count <= dataFile_Length / (256 * 128 * 1); count++)
+            for (int count = 0; count <= (dataFile_Length - 1) / (256 * 128 * 1); count++)
             {
                 int memory_addr = count * (256 * 128);
                 // ConvertIntToByte4 gives the address low byte first, so reversing it puts it high
@@ -212,9 +213,9 @@ namespace Flash
                     data4Str[k] = (byte)0xff;
                 }
 
-                // Each chunk gets its own queue, and the shared queue field is reassigned. The
-                // queue is destroyed once its responses are collected.
-                queue = Promact_isApi.ps_queue_create(conn, 2);
+                // Each chunk gets its own queue, apart from the shared queue field that CLOSE uses.
+                // The queue is destroyed once its responses are collected.
+                int queue = Promact_isApi.ps_queue_create(conn, 2);
                 Promact_isApi.ps_queue_clear(queue);
                 Promact_isApi.ps_queue_spi_oe(queue, 1);
 
@@ -390,8 +391,8 @@ namespace Flash
             return bytes;
         }
         /// <summary>
-        /// Sends a single byte in a new queue, waits up to 100 ms for a response, then destroys the
-        /// queue. Both the queue field and the connection are shared statics.
+        /// Sends a single byte in a queue of its own, apart from the shared queue field, waits up to
+        /// 100 ms for a response, then destroys that queue. The connection is a shared static.
         /// </summary>
         private static void dataClear(byte data)
         {
@@ -404,7 +405,7 @@ namespace Flash
                               0
                  };
 
-            queue = Promact_isApi.ps_queue_create(conn, 2);
+            int queue = Promact_isApi.ps_queue_create(conn, 2);
             Promact_isApi.ps_queue_clear(queue);
             Promact_isApi.ps_queue_spi_oe(queue, 1);
 
@@ -656,9 +657,10 @@ namespace Flash
 
         /// <summary>
         /// Reads the file into pages, erases the chip, waits while it is busy, then programs only
-        /// the pages that are not all 0xFF.
+        /// the pages that are not all 0xFF. Returns 0, or -1 if the file cannot be opened or the
+        /// chip is still busy before a page.
         /// </summary>
-        private static void blast_bytes_w25p20(int channel, int queue, PromiraSpiIOMode data_io, string filename)
+        private static int blast_bytes_w25p20(int channel, int queue, PromiraSpiIOMode data_io, string filename)
         {
             FileStream fs;
             int total_bytes = 0;
@@ -672,7 +674,7 @@ namespace Flash
             catch (Exception e)
             {
                 Console.WriteLine("Unable to open file '{0}'", filename);
-                return;
+                return -1;
             }
             setValue_2D_Array(dataArr, CountBlock, 0);
             dataArr_Length = 0;
@@ -695,6 +697,7 @@ namespace Flash
                 index++;
                 dataArr_Length = index;
             }
+            fs.Close();
 
             byte[] data4Str_2 = new byte[1024];
             setValue_1D_Array(data4Str_2, 1024, 0);
@@ -796,7 +799,7 @@ namespace Flash
 
 
                     int wait_count;
-                    for (wait_count = 0; wait_count <= 7000; wait_count++)
+                    for (wait_count = 0; wait_count < 7000; wait_count++)
                     {
                         queue = Promact_isApi.ps_queue_create(conn, 2);
                         Promact_isApi.ps_queue_clear(queue);
@@ -807,6 +810,14 @@ namespace Flash
 
                         byte wait_timeout = 0x02;
                         int wait_status = Promact_isApi.ps_queue_submit(queue, channel, 0, ref wait_timeout);
+                        int count_busy = 0, length_busy = 0;
+                        byte current_status = 0;
+                        int status_busy = Promact_isApi.ps_collect_resp(wait_status, ref count_busy, ref length_busy, 1);
+                        while (status_busy == 200)
+                        {
+                            status_busy = Promact_isApi.ps_collect_resp(wait_status, ref count_busy, ref length_busy, 1);
+                            Promact_isApi.ps_collect_spi_read(wait_status, ref current_status, (uint)3, data1StrRead);
+                        }
                         Promact_isApi.ps_queue_destroy(queue);
                         if (((data1StrRead[2]) & 0x01) == 0)
                         {
@@ -815,7 +826,7 @@ namespace Flash
                     }
                     if (wait_count == 7000)
                     {
-                        return;
+                        return -1;
                     }
 
                     // Write enable is sent again before every page program, not only once before
@@ -841,6 +852,7 @@ namespace Flash
                     stopwatch.Stop();
                 }
             }
+            return 0;
         }
 
         /// <summary>
@@ -883,6 +895,7 @@ namespace Flash
                 index++;
                 dataFile_Length += read_bytes;
             }
+            fs.Close();
             print1D_Array(dataFile, dataFile_Length);
 
             byte[] dataWrt = new byte[256 * 128];
@@ -893,7 +906,7 @@ namespace Flash
 
             setValue_1D_Array(dataReaded, 256 * 1024 * 2, 0);
             dataReaded_Length = 0;
-            for (int count = 0; count <= dataFile_Length / (256 * 128 * 1); count++)
+            for (int count = 0; count <= (dataFile_Length - 1) / (256 * 128 * 1); count++)
             {
                 int memory_addr = count * (256 * 128);
                 byte[] memory_addr_str_Data = ConvertIntToByte4(memory_addr);
@@ -909,7 +922,7 @@ namespace Flash
                     data4Str[k] = (byte)0xff;
                 }
 
-                queue = Promact_isApi.ps_queue_create(conn, 2);
+                int queue = Promact_isApi.ps_queue_create(conn, 2);
                 Promact_isApi.ps_queue_clear(queue);
                 Promact_isApi.ps_queue_spi_oe(queue, 1);
 
