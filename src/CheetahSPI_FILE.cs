@@ -102,29 +102,31 @@ namespace Flash
 
         /// <summary>
         /// Loads the file into dataArr, then erases and programs from address 0 and prints the
-        /// elapsed time.
+        /// elapsed time. Returns 0, or -1 if the file cannot be opened or programming fails.
         /// </summary>
         public int WriteFileIntoSPI(string fileName)
         {
             string sFile = fileName;
             int sendStatus = ReadFileIntoVariable(sFile, ref dataArr, ref dataArr_Length);
+            if (sendStatus < 0)
+                return -1;
 
             int addr = 0x00;
-            // Length in whole KB, as _write_w25p20 expects: 10 pages give 10 * 256 / 1024 = 2,
-            // which becomes 2048 bytes there.
-            int length = dataArr_Length * PAGE_SIZE / 0x00000400;
+            // Length in KB, rounded up, as _write_w25p20 expects: 10 pages give (2560 + 1023) /
+            // 1024 = 3, which becomes 3072 bytes there and is cut back to the 10 loaded pages.
+            int length = (dataArr_Length * PAGE_SIZE + 0x3FF) / 0x00000400;
 
             Stopwatch stopWatch = new Stopwatch();
             stopWatch.Start();
 
-            _write_w25p20(g_handle, addr, length);
+            int result = _write_w25p20(g_handle, addr, length);
 
             stopWatch.Stop();
 
             double t = (double)stopWatch.ElapsedMilliseconds / 1000.0;
             Console.WriteLine("WriteFileIntoSPI sec:{0}", t);
 
-            return 0;
+            return (result == 0) ? 0 : -1;
         }
 
         public int CLOSE()
@@ -173,8 +175,8 @@ namespace Flash
             }
             fs.Close();
             int addr = 0;
-            // Readback covers whole KB only: a 1500-byte file reads back 1024 bytes.
-            int length = (dataFile_Length / 1024);
+            // Readback covers whole KB, rounded up: a 1500-byte file reads back 2048 bytes.
+            int length = ((dataFile_Length + 1023) / 1024);
             addr *= 0x400;
             length *= 0x400;
             int handle = g_handle;
@@ -336,8 +338,8 @@ namespace Flash
         }
 
         /// <summary>
-        /// Polls the status register until the busy bit clears or 1 s passes, then prints the
-        /// elapsed time under str. Always returns 0, and a timeout is not reported as an error.
+        /// Polls the status register until the busy bit clears, then prints the elapsed time under
+        /// str and returns 0. Returns -1 if the chip is still busy after 1 s.
         /// </summary>
         private static int dataClear05(int handle, string str)
         {
@@ -363,7 +365,7 @@ namespace Flash
 
                 UInt64 curTime = _timeMicroseconds();
                 double totalTime = (curTime - startTime) / 1.0e6;
-                if (totalTime > 1.0) break;
+                if (totalTime > 1.0) return -1;
             }
             UInt64 stopTime = _timeMicroseconds();
             Console.Write("{0:s} erase took {1:f3} seconds\n", str, (stopTime - startTime) / 1.0e6);
@@ -372,8 +374,10 @@ namespace Flash
         }
 
         /// <summary>
-        /// addr and length are in KB. Erases the block at address 0, then queues every page of
-        /// dataArr into one batch and shifts it. Returns 0, or 1 if the shift comes back short.
+        /// addr and length are in KB, and length is cut back to the pages loaded in dataArr. Erases
+        /// each 64 KB block that the pages cover, then queues every page of dataArr into one batch
+        /// and shifts it. Returns 0, or 1 if an erase does not finish within 1 s or the shift comes
+        /// back short.
         /// </summary>
         private static int _write_w25p20(int handle, int addr, int length)
         {
@@ -386,35 +390,40 @@ namespace Flash
             TotalPhase.CheetahApi.ch_spi_batch_shift(handle, 0, data_in);
 
             addr *= 0x400;
-            length *= 0x400;
+            length = Math.Min(length * 0x400, dataArr_Length * PAGE_SIZE);
             int i = addr / 4;
 
             TotalPhase.CheetahApi.ch_spi_queue_clear(handle);
             TotalPhase.CheetahApi.ch_spi_queue_oe(handle, 1);
+            TotalPhase.CheetahApi.ch_spi_batch_shift(handle, 0, data_in);
 
             dataClear05(handle, "A1");
 
-            // Write enable (0x06) is appended to the status-read queue left by dataClear05, so
-            // this shift sends both.
-            TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 1);
-            TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)0x06);
-            TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 0);
-            TotalPhase.CheetahApi.ch_spi_batch_shift(handle, 0, data_in);
+            for (int block = addr; block < addr + length; block += 0x10000)
+            {
+                // Write enable (0x06) is appended to the status-read queue left by dataClear05, so
+                // this shift sends both.
+                TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 1);
+                TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)0x06);
+                TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 0);
+                TotalPhase.CheetahApi.ch_spi_batch_shift(handle, 0, data_in);
 
-            dataClear05(handle, "B1");
+                dataClear05(handle, "B1");
 
-            TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 1);
-            // Block erase (0xD8) of the block containing address 0; _erase steps the same opcode
-            // in 64 KB sectors.
-            TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)0xD8);
-            TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, 0);
-            TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, 0);
-            TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, 0);
-            TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 0);
-            TotalPhase.CheetahApi.ch_spi_batch_shift(handle, 0, data_in);
+                TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 1);
+                // Block erase (0xD8) of the block containing address block; _erase steps the same
+                // opcode in 64 KB sectors.
+                TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)0xD8);
+                TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)((block >> 16) & 0xff));
+                TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)((block >> 8) & 0xff));
+                TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)((block) & 0xff));
+                TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 0);
+                TotalPhase.CheetahApi.ch_spi_batch_shift(handle, 0, data_in);
 
-            // Erase must finish before programming starts, or pages are sent to a busy chip.
-            dataClear05(handle, "C5");
+                // Erase must finish before programming starts, or pages are sent to a busy chip.
+                if (dataClear05(handle, "C5") != 0)
+                    return 1;
+            }
 
             while (length != 0)
             {

@@ -22,13 +22,16 @@ namespace TotalPhase
     {
         const int UNABLE_TO_OPEN = -1;
         const int INVALID_HANDLE = -2;
-        // Queued chip-select steps; every other queued value is a byte to shift.
+        // Queued chip-select and output steps; every other queued value is a byte to shift.
         const int SS_ASSERT = -1;
         const int SS_RELEASE = -2;
+        const int OE_ON = -3;
+        const int OE_OFF = -4;
 
         class Adapter
         {
             public SpiFlash Flash;
+            public bool OutputsOn;
             public readonly List<int> Queue = new List<int>();
         }
 
@@ -99,11 +102,11 @@ namespace TotalPhase
         }
 
         /// <summary>
-        /// The outputs need no driving here, so this only checks the handle.
+        /// While the outputs are off, the flash sees no chip select and no bytes, and reads 0xFF.
         /// </summary>
         public static int ch_spi_queue_oe(int handle, byte enable)
         {
-            return adapters.ContainsKey(handle) ? 0 : INVALID_HANDLE;
+            return Queue(handle, 1, enable != 0 ? OE_ON : OE_OFF);
         }
 
         public static int ch_spi_queue_delay_ns(int handle, int nanoseconds)
@@ -143,7 +146,8 @@ namespace TotalPhase
         }
 
         /// <summary>
-        /// Runs the queue, which stays until cleared. Chip select keeps its state after the batch.
+        /// Runs the queue, which stays until cleared. Chip select and the outputs keep their state
+        /// after the batch; the outputs are off when the adapter opens.
         /// Copies up to count received bytes into data and returns the number of bytes shifted.
         /// </summary>
         public static int ch_spi_batch_shift(int handle, int count, byte[] data)
@@ -154,13 +158,15 @@ namespace TotalPhase
             int shifted = 0;
             foreach (int step in adapter.Queue)
             {
-                if (step == SS_ASSERT)
+                if (step == OE_ON || step == OE_OFF)
+                    adapter.OutputsOn = step == OE_ON;
+                else if (step == SS_ASSERT && adapter.OutputsOn)
                     adapter.Flash.Select();
-                else if (step == SS_RELEASE)
+                else if (step == SS_RELEASE && adapter.OutputsOn)
                     adapter.Flash.Deselect();
-                else
+                else if (step >= 0)
                 {
-                    byte miso = adapter.Flash.Exchange((byte)step);
+                    byte miso = adapter.OutputsOn ? adapter.Flash.Exchange((byte)step) : (byte)0xFF;
                     if (shifted < count && shifted < data.Length)
                         data[shifted] = miso;
                     shifted++;

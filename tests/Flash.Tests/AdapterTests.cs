@@ -25,25 +25,27 @@ namespace Flash.Tests
             plugin.EmbededUIs[0].Controls["textBoxBinPath"].Text = binPath;
         }
 
-        /// <summary>
-        /// A new BIN file of whole KB, since the Cheetah reads back whole KB only. Each is new
-        /// because the Promira side leaves its BIN files open.
-        /// </summary>
-        static string BinFile(int seed)
+        static string BinFile(int seed, int size = 8 * 1024)
         {
-            var data = new byte[8 * 1024];
-            new Random(seed).NextBytes(data);
             string path = Path.GetTempFileName();
-            File.WriteAllBytes(path, data);
+            WriteBin(path, seed, size);
             return path;
         }
 
-        [Theory]
-        [InlineData("0")]
-        [InlineData("127.0.0.1")]
-        public void WritesTheBinFileAndReadsItBackEqual(string address)
+        static void WriteBin(string path, int seed, int size)
         {
-            var plugin = PluginWith(address, BinFile(1));
+            var data = new byte[size];
+            new Random(seed).NextBytes(data);
+            File.WriteAllBytes(path, data);
+        }
+
+        [Theory]
+        [InlineData("0", 8 * 1024)]
+        [InlineData("127.0.0.1", 8 * 1024)]
+        [InlineData("0", 1500)]
+        public void WritesTheBinFileAndReadsItBackEqual(string address, int size)
+        {
+            var plugin = PluginWith(address, BinFile(1, size));
 
             Assert.Equal(0, plugin.SPIOpen(Slot));
             Assert.Equal(0, plugin.SPIWriteFile(Slot));
@@ -54,19 +56,24 @@ namespace Flash.Tests
         [Theory]
         [InlineData("0")]
         [InlineData("127.0.0.1")]
-        public void ReadBackFailsForADifferentOrMissingBinFileAndARewriteErasesFirst(string address)
+        public void AChangedOrMissingBinFileFailsAndARewriteErasesFirst(string address)
         {
-            string first = BinFile(2), second = BinFile(3);
-            var plugin = PluginWith(address, first);
+            // The buffers' full 512 KB, which spans several 64 KB erase blocks.
+            const int size = 512 * 1024;
+            string path = BinFile(2, size);
+            var plugin = PluginWith(address, path);
             Assert.Equal(0, plugin.SPIOpen(Slot));
             Assert.Equal(0, plugin.SPIWriteFile(Slot));
+            Assert.Equal(1, plugin.SPIReadData(Slot));
 
-            SetBinPath(plugin, second);
+            // The BIN file is rebuilt, which fails while the plug-in still holds it open.
+            WriteBin(path, 3, size);
             Assert.Equal(-1, plugin.SPIReadData(Slot));
             SetBinPath(plugin, Path.Combine(Path.GetTempPath(), "flash-test-missing.bin"));
+            Assert.Equal(-1, plugin.SPIWriteFile(Slot));
             Assert.Equal(-1, plugin.SPIReadData(Slot));
 
-            SetBinPath(plugin, second);
+            SetBinPath(plugin, path);
             Assert.Equal(0, plugin.SPIWriteFile(Slot));
             Assert.Equal(1, plugin.SPIReadData(Slot));
             Assert.Equal(0, plugin.SPIClose(Slot));
