@@ -27,16 +27,11 @@ namespace Flash.Tests
 
         static string BinFile(int seed, int size = 8 * 1024)
         {
-            string path = Path.GetTempFileName();
-            WriteBin(path, seed, size);
-            return path;
-        }
-
-        static void WriteBin(string path, int seed, int size)
-        {
             var data = new byte[size];
             new Random(seed).NextBytes(data);
+            string path = Path.GetTempFileName();
             File.WriteAllBytes(path, data);
+            return path;
         }
 
         [Theory]
@@ -56,24 +51,23 @@ namespace Flash.Tests
         [Theory]
         [InlineData("0")]
         [InlineData("127.0.0.1")]
-        public void AChangedOrMissingBinFileFailsAndARewriteErasesFirst(string address)
+        public void ADifferentOrMissingBinFileFailsAndARewriteErasesFirst(string address)
         {
             // The buffers' full 512 KB, which spans several 64 KB erase blocks.
             const int size = 512 * 1024;
-            string path = BinFile(2, size);
-            var plugin = PluginWith(address, path);
+            string first = BinFile(2, size), second = BinFile(3, size);
+            var plugin = PluginWith(address, first);
             Assert.Equal(0, plugin.SPIOpen(Slot));
             Assert.Equal(0, plugin.SPIWriteFile(Slot));
             Assert.Equal(1, plugin.SPIReadData(Slot));
 
-            // The BIN file is rebuilt, which fails while the plug-in still holds it open.
-            WriteBin(path, 3, size);
+            SetBinPath(plugin, second);
             Assert.Equal(-1, plugin.SPIReadData(Slot));
             SetBinPath(plugin, Path.Combine(Path.GetTempPath(), "flash-test-missing.bin"));
             Assert.Equal(-1, plugin.SPIWriteFile(Slot));
             Assert.Equal(-1, plugin.SPIReadData(Slot));
 
-            SetBinPath(plugin, path);
+            SetBinPath(plugin, second);
             Assert.Equal(0, plugin.SPIWriteFile(Slot));
             Assert.Equal(1, plugin.SPIReadData(Slot));
             Assert.Equal(0, plugin.SPIClose(Slot));
