@@ -159,21 +159,27 @@ namespace Flash
             setValue_1D_Array(dataFile, PAGE_SIZE * CountBlock, 0);
             dataFile_Length = 0;
             int idx = 0;
-            while (fs.Length != fs.Position)
+            try
             {
-                // A short final read still copies all 256 buffer bytes, but only dataLength is
-                // added to dataFile_Length, so the stale tail is never compared.
-                int dataLength = fs.Read(dataBuffer, 0, PAGE_SIZE);
-                for (int i = 0; i < PAGE_SIZE; i++)
+                while (fs.Length != fs.Position)
                 {
-                    dataFile[idx * PAGE_SIZE + i] = dataBuffer[i];
+                    // A short final read still copies all 256 buffer bytes, but only dataLength is
+                    // added to dataFile_Length, so the stale tail is never compared.
+                    int dataLength = fs.Read(dataBuffer, 0, PAGE_SIZE);
+                    for (int i = 0; i < PAGE_SIZE; i++)
+                    {
+                        dataFile[idx * PAGE_SIZE + i] = dataBuffer[i];
+                    }
+                    if (dataLength <= 0)
+                        break;
+                    idx++;
+                    dataFile_Length += dataLength;
                 }
-                if (dataLength <= 0)
-                    break;
-                idx++;
-                dataFile_Length += dataLength;
             }
-            fs.Close();
+            finally
+            {
+                fs.Close();
+            }
             int addr = 0;
             // Readback covers whole KB, rounded up: a 1500-byte file reads back 2048 bytes.
             int length = ((dataFile_Length + 1023) / 1024);
@@ -972,19 +978,25 @@ namespace Flash
             dataArr_Length = 0;
 
             int count = 0;
-            while (fs.Length != fs.Position)
+            try
             {
-                int dataLength = fs.Read(dataBuffer, 0, PAGE_SIZE);
-                for (int i = 0; i < PAGE_SIZE; i++)
+                while (fs.Length != fs.Position)
                 {
-                    dataArr[count, i] = dataBuffer[i];
+                    int dataLength = fs.Read(dataBuffer, 0, PAGE_SIZE);
+                    for (int i = 0; i < PAGE_SIZE; i++)
+                    {
+                        dataArr[count, i] = dataBuffer[i];
+                    }
+                    if (dataLength <= 0)
+                        break;
+                    count++;
+                    dataArr_Length = count;
                 }
-                if (dataLength <= 0)
-                    break;
-                count++;
-                dataArr_Length = count;
             }
-            fs.Close();
+            finally
+            {
+                fs.Close();
+            }
 
             result = 1;
             return result;

@@ -147,24 +147,30 @@ namespace Flash
             int index = 0;
             // The file is read in 256-byte blocks into dataFile, which holds at most 524288 bytes.
             // dataFile_Length counts only the bytes actually read.
-            while (fs.Length != fs.Position)
+            try
             {
-                int read_bytes = fs.Read(buf, 0, BUFFER_SIZE);
-                for (int i = 0; i < BUFFER_SIZE; i++)
+                while (fs.Length != fs.Position)
                 {
-                    // All 256 buffer bytes are copied even after a short read. Bytes past
-                    // dataFile_Length are not used by the compare.
-                    dataFile[index * BUFFER_SIZE + i] = buf[i];
-                }
+                    int read_bytes = fs.Read(buf, 0, BUFFER_SIZE);
+                    for (int i = 0; i < BUFFER_SIZE; i++)
+                    {
+                        // All 256 buffer bytes are copied even after a short read. Bytes past
+                        // dataFile_Length are not used by the compare.
+                        dataFile[index * BUFFER_SIZE + i] = buf[i];
+                    }
 
-                if (read_bytes <= 0)
-                {
-                    break;
+                    if (read_bytes <= 0)
+                    {
+                        break;
+                    }
+                    index++;
+                    dataFile_Length += read_bytes;
                 }
-                index++;
-                dataFile_Length += read_bytes;
             }
-            fs.Close();
+            finally
+            {
+                fs.Close();
+            }
 
             byte[] dataWrt = new byte[256 * 128];
             setValue_1D_Array(dataWrt, 256 * 128, 0);
@@ -682,22 +688,28 @@ namespace Flash
             int index = 0;
             // Fills one 256-byte row of dataArr per read. dataArr_Length ends up as the number of
             // pages taken from the file.
-            while (fs.Length != fs.Position)
+            try
             {
-                int read_bytes = fs.Read(buf, 0, BUFFER_SIZE);
-                for (int i = 0; i < BUFFER_SIZE; i++)
+                while (fs.Length != fs.Position)
                 {
-                    dataArr[index, i] = buf[i];
-                }
+                    int read_bytes = fs.Read(buf, 0, BUFFER_SIZE);
+                    for (int i = 0; i < BUFFER_SIZE; i++)
+                    {
+                        dataArr[index, i] = buf[i];
+                    }
 
-                if (read_bytes <= 0)
-                {
-                    break;
+                    if (read_bytes <= 0)
+                    {
+                        break;
+                    }
+                    index++;
+                    dataArr_Length = index;
                 }
-                index++;
-                dataArr_Length = index;
             }
-            fs.Close();
+            finally
+            {
+                fs.Close();
+            }
 
             byte[] data4Str_2 = new byte[1024];
             setValue_1D_Array(data4Str_2, 1024, 0);
@@ -880,22 +892,28 @@ namespace Flash
             dataFile_Length = 0;
 
             int index = 0;
-            while (fs.Length != fs.Position)
+            try
             {
-                int read_bytes = fs.Read(buf, 0, BUFFER_SIZE);
-                for (int i = 0; i < BUFFER_SIZE; i++)
+                while (fs.Length != fs.Position)
                 {
-                    dataFile[index * BUFFER_SIZE + i] = buf[i];
-                }
+                    int read_bytes = fs.Read(buf, 0, BUFFER_SIZE);
+                    for (int i = 0; i < BUFFER_SIZE; i++)
+                    {
+                        dataFile[index * BUFFER_SIZE + i] = buf[i];
+                    }
 
-                if (read_bytes <= 0)
-                {
-                    break;
+                    if (read_bytes <= 0)
+                    {
+                        break;
+                    }
+                    index++;
+                    dataFile_Length += read_bytes;
                 }
-                index++;
-                dataFile_Length += read_bytes;
             }
-            fs.Close();
+            finally
+            {
+                fs.Close();
+            }
             print1D_Array(dataFile, dataFile_Length);
 
             byte[] dataWrt = new byte[256 * 128];
