@@ -138,14 +138,14 @@ namespace Flash
 
             if (promira_not_cheetah == true)
             {
-                Ret = Ret = dut_Promira[index].WriteFileIntoSPI(SPI_BIN_PATH);
+                Ret = dut_Promira[index].WriteFileIntoSPI(SPI_BIN_PATH);
             }
             else
             {
                 Ret = dut_Cheetah[index].WriteFileIntoSPI(SPI_BIN_PATH);
             }
             sw.Stop();
-            double ConsumeTime = 0.000 + (sw.ElapsedMilliseconds * 1) / 1000d;
+            double ConsumeTime = sw.ElapsedMilliseconds / 1000d;
             Console.WriteLine("SPIWriteFile_Cosume sec:{0}", ConsumeTime);
 
             return Ret;
@@ -183,7 +183,7 @@ namespace Flash
                 }
 
                 sw.Stop();
-                double ConsumeTime = 0.000 + (sw.ElapsedMilliseconds * 1) / 1000d;
+                double ConsumeTime = sw.ElapsedMilliseconds / 1000d;
                 Console.WriteLine("SPIReadData_Cosume sec:{0}", ConsumeTime);
             
 
