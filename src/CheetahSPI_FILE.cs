@@ -106,8 +106,7 @@ namespace Flash
         /// </summary>
         public int WriteFileIntoSPI(string fileName)
         {
-            string sFile = fileName;
-            int sendStatus = ReadFileIntoVariable(sFile, ref dataArr, ref dataArr_Length);
+            int sendStatus = ReadFileIntoVariable(fileName, ref dataArr, ref dataArr_Length);
             if (sendStatus < 0)
                 return -1;
 
@@ -123,7 +122,7 @@ namespace Flash
 
             stopWatch.Stop();
 
-            double t = (double)stopWatch.ElapsedMilliseconds / 1000.0;
+            double t = stopWatch.ElapsedMilliseconds / 1000.0;
             Console.WriteLine("WriteFileIntoSPI sec:{0}", t);
 
             return (result == 0) ? 0 : -1;
@@ -142,17 +141,15 @@ namespace Flash
         /// </summary>
         public int ReadSPIDataAndCompare(string fileName,ref byte[] dataOutput, ref int dataOutput_length,ref byte[] dataFileOut, ref int dataFileOut_length)
         {
-            string inFile = fileName;
-
             FileStream fs;
             byte[] dataBuffer = new byte[BUFFER_SIZE];
             try
             {
-                fs = new FileStream(inFile, FileMode.Open, FileAccess.Read);
+                fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             }
             catch (Exception)
             {
-                Console.WriteLine("Unable to open file '{0}'", inFile);
+                Console.WriteLine("Unable to open file '{0}'", fileName);
                 return -1;
             }
             // Clears the full 512 KB; a file longer than that overruns dataFile and throws.
@@ -397,7 +394,6 @@ namespace Flash
 
             addr *= 0x400;
             length = Math.Min(length * 0x400, dataArr_Length * PAGE_SIZE);
-            int i = addr / 4;
 
             TotalPhase.CheetahApi.ch_spi_queue_clear(handle);
             TotalPhase.CheetahApi.ch_spi_queue_oe(handle, 1);
@@ -410,7 +406,7 @@ namespace Flash
                 // Write enable (0x06) is appended to the status-read queue left by dataClear05, so
                 // this shift sends both.
                 TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 1);
-                TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)0x06);
+                TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, 0x06);
                 TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 0);
                 TotalPhase.CheetahApi.ch_spi_batch_shift(handle, 0, data_in);
 
@@ -419,7 +415,7 @@ namespace Flash
                 TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 1);
                 // Block erase (0xD8) of the block containing address block; _erase steps the same
                 // opcode in 64 KB sectors.
-                TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)0xD8);
+                TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, 0xD8);
                 TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)((block >> 16) & 0xff));
                 TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)((block >> 8) & 0xff));
                 TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)((block) & 0xff));
@@ -446,37 +442,25 @@ namespace Flash
                     }
 
                     TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 1);
-                    TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)0x06);
+                    TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, 0x06);
                     TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 0);
 
                     TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 1);
-                    TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)0x05);
+                    TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, 0x05);
                     TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, 0);
                     TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 0);
 
                     TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 1);
                     // Page program is opcode 0x02 and a big-endian 24-bit address. addr starts at
                     // 0 and steps by 256, so each page starts on a page boundary.
-                    data[0] = (byte)(0x02);
+                    data[0] = 0x02;
                     data[1] = (byte)((addr >> 16) & 0xff);
                     data[2] = (byte)((addr >> 8) & 0xff);
                     data[3] = (byte)((addr) & 0xff);
 
-                    byte[] buffFromData = new byte[PAGE_SIZE];
-                    for (int dataIdx = 0; dataIdx < PAGE_SIZE; dataIdx++)
-                    {
-                        buffFromData[dataIdx] = dataArr[j, dataIdx];
-                    }
-
                     for (int buffIdx = 0; buffIdx < PAGE_SIZE; buffIdx++)
                     {
-                        data[4 + buffIdx] = buffFromData[buffIdx];
-                    }
-
-                    byte[] buffFromTransmit_data = new byte[PAGE_SIZE];
-                    for (int idxData = 0; idxData < PAGE_SIZE; idxData++)
-                    {
-                        buffFromTransmit_data[idxData] = data[4 + idxData];
+                        data[4 + buffIdx] = dataArr[j, buffIdx];
                     }
 
                     TotalPhase.CheetahApi.ch_spi_queue_array(handle, PAGE_SIZE + 4, data);
@@ -486,7 +470,7 @@ namespace Flash
                     TotalPhase.CheetahApi.ch_spi_queue_delay_ns(handle, PAGE_PROGRAM_CYCLE_TIME_NS);
 
                     TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 1);
-                    TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, (byte)0x05);
+                    TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, 0x05);
                     TotalPhase.CheetahApi.ch_spi_queue_byte(handle, 1, 0);
                     TotalPhase.CheetahApi.ch_spi_queue_ss(handle, 0);
 
@@ -498,7 +482,7 @@ namespace Flash
                 Console.Out.Flush();
                 // The shift must return as many bytes as were queued; anything less means the
                 // batch did not complete.
-                int length_in = (int)TotalPhase.CheetahApi.ch_spi_batch_length(handle);
+                int length_in = TotalPhase.CheetahApi.ch_spi_batch_length(handle);
                 int result = TotalPhase.CheetahApi.ch_spi_batch_shift(handle, 0, data_in);
                 if (result != length_in)
                 {
@@ -850,29 +834,16 @@ namespace Flash
         /// </summary>
         private static bool ArrayCompare(byte[] data1, byte[] data2, int length)
         {
-            int count = length;
             bool ret = true;
-            bool[] bitCompare = new bool[count];
-            for (int i = 0; i < count; i++)
+            for (int i = 0; i < length; i++)
             {
-                if (data1[i].Equals(data2[i]))
-                {
-                    bitCompare[i] = true;
-                }
-                else
+                if (!data1[i].Equals(data2[i]))
                 {
                     ret = false;
                 }
             }
 
-            if (!ret)
-            {
-                return false;
-            }
-            else
-            {
-                return true;
-            }
+            return ret;
         }
 
         public static void setValue_1D_Array(byte[] dataArr, int length, byte value)
@@ -960,10 +931,7 @@ namespace Flash
         /// </summary>
         public static int ReadFileIntoVariable(string filename, ref byte[,] data, ref int data_length)
         {
-            int result = -1;
-
             FileStream fs;
-            int idx = 0;
             byte[] dataBuffer = new byte[BUFFER_SIZE];
             try
             {
@@ -998,8 +966,7 @@ namespace Flash
                 fs.Close();
             }
 
-            result = 1;
-            return result;
+            return 1;
         }
     }
 }
