@@ -21,7 +21,7 @@ namespace Flash
         /// <summary>
         /// 2048 pages of 256 bytes is 524288 bytes, the same capacity as dataFile and dataReaded.
         /// </summary>
-        private static byte[,] dataArr = new byte[2048, 256];
+        private static byte[,] dataArr = new byte[CountBlock, BUFFER_SIZE];
         public const int CountBlock = 2048;
         private static int dataArr_Length;
 
@@ -48,8 +48,7 @@ namespace Flash
         /// </summary>
         public int OPEN(string ips)
         {
-            string ip = ips;
-            int opendevice = DevOpen(ip, ref pm, ref conn, ref channel);
+            int opendevice = DevOpen(ips, ref pm, ref conn, ref channel);
             if (opendevice < 0)
             {
                 return -1;
@@ -87,9 +86,7 @@ namespace Flash
         /// </summary>
         public int WriteFileIntoSPI(string fileName)
         {
-            int data_io = (int)PromiraSpiIOMode.PS_SPI_IO_STANDARD;
-            string filename = fileName;
-            return blast_bytes_w25p20(channel, queue, (PromiraSpiIOMode)data_io, filename);
+            return blast_bytes_w25p20(channel, queue, PromiraSpiIOMode.PS_SPI_IO_STANDARD, fileName);
         }
 
         public int CLOSE()
@@ -111,10 +108,9 @@ namespace Flash
         /// </summary>
         public int ReadSPIDataAndCompare(string fileName, ref byte[] dataOutput, ref int dataOutput_length, ref byte[] dataFileOut, ref int dataFileOut_length)
         {
-            int A = -1;
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
-            A = ReadSPIDataAndCompareBase(fileName, ref dataOutput, ref dataOutput_length, ref dataFileOut, ref dataFileOut_length);
+            int A = ReadSPIDataAndCompareBase(fileName, ref dataOutput, ref dataOutput_length, ref dataFileOut, ref dataFileOut_length);
             stopwatch.Stop();
             // Milliseconds are converted to seconds for the log.
             double dbSec = 1.0 * stopwatch.ElapsedMilliseconds / 1000;
@@ -127,18 +123,16 @@ namespace Flash
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
             // read data form file
-            string filename = fileName;
             FileStream fs;
-            int total_bytes = 0;
             byte[] buf = new byte[BUFFER_SIZE];
             // Open the file  */
             try
             {
-                fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
+                fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                Console.WriteLine("Unable to open file '{0}'", filename);
+                Console.WriteLine("Unable to open file '{0}'", fileName);
                 return -1;
             }
             setValue_1D_Array(dataFile, 256 * 1024 * 2, 0);
@@ -191,7 +185,7 @@ namespace Flash
             stopwatch_2.Start();
             // Reads whole 32 KB chunks that cover the file. A 40000-byte file gives counts 0 and
             // 1, so 65536 bytes are read.
-            for (int count = 0; count <= (dataFile_Length - 1) / (256 * 128 * 1); count++)
+            for (int count = 0; count <= (dataFile_Length - 1) / (256 * 128); count++)
             {
                 int memory_addr = count * (256 * 128);
                 // ConvertIntToByte4 gives the address low byte first, so reversing it puts it high
@@ -216,7 +210,7 @@ namespace Flash
                 // number of data bytes back.
                 for (int k = 4; k < 32768 + 4; k++)
                 {
-                    data4Str[k] = (byte)0xff;
+                    data4Str[k] = 0xff;
                 }
 
                 // Each chunk gets its own queue, apart from the shared queue field that CLOSE uses.
@@ -225,7 +219,7 @@ namespace Flash
                 Promact_isApi.ps_queue_clear(queue);
                 Promact_isApi.ps_queue_spi_oe(queue, 1);
 
-                Promact_isApi.ps_queue_spi_write(queue, PromiraSpiIOMode.PS_SPI_IO_STANDARD, 8, (uint)(32768 + 4), data4Str);
+                Promact_isApi.ps_queue_spi_write(queue, PromiraSpiIOMode.PS_SPI_IO_STANDARD, 8, 32768 + 4, data4Str);
                 //Check if the Datatransmission Ok or not : start */
                 byte queue_timeout = 0x02;
                 int submit_status = Promact_isApi.ps_queue_submit(queue, channel, 0, ref queue_timeout);
@@ -238,7 +232,7 @@ namespace Flash
                 {
                     status_busy = Promact_isApi.ps_collect_resp(submit_status, ref count_busy, ref length_busy, 500);
                     // The read length of 32772 matches the 32768 + 4 bytes written above.
-                    Promact_isApi.ps_collect_spi_read(submit_status, ref current_status, (uint)32772, dataReaded_data);
+                    Promact_isApi.ps_collect_spi_read(submit_status, ref current_status, 32772, dataReaded_data);
                 }
                 Promact_isApi.ps_queue_destroy(queue);
 
@@ -291,28 +285,17 @@ namespace Flash
         /// </summary>
         private static bool ArrayCompare(byte[] data1, byte[] data2, int length)
         {
-            int targetLength = length;
             bool resultFlag = true;
-            bool[] compareResult = new bool[targetLength];
 
-
-            for (int count = 0; count < targetLength; count++)
+            for (int count = 0; count < length; count++)
             {
-                if (data1[count].Equals(data2[count]))
-                {
-                    compareResult[count] = true;
-                }
-                else
+                if (!data1[count].Equals(data2[count]))
                 {
                     resultFlag = false;
                 }
             }
 
-            if (resultFlag == false)
-            {
-                return false;
-            }
-            return true;
+            return resultFlag;
         }
 
         public static void setValue_1D_Array(byte[] dataArr, int length, byte value)
@@ -669,7 +652,6 @@ namespace Flash
         private static int blast_bytes_w25p20(int channel, int queue, PromiraSpiIOMode data_io, string filename)
         {
             FileStream fs;
-            int total_bytes = 0;
             byte[] buf = new byte[BUFFER_SIZE];
             /* Open the file  */
             try
@@ -677,7 +659,7 @@ namespace Flash
                 fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 Console.WriteLine("Unable to open file '{0}'", filename);
                 return -1;
@@ -758,7 +740,7 @@ namespace Flash
                 while (status_busy == 200)
                 {
                     status_busy = Promact_isApi.ps_collect_resp(submit_status, ref count_busy, ref length_busy, 1);
-                    Promact_isApi.ps_collect_spi_read(submit_status, ref current_status, (uint)3, data1StrRead);
+                    Promact_isApi.ps_collect_spi_read(submit_status, ref current_status, 3, data1StrRead);
                 }
                 Promact_isApi.ps_queue_destroy(queue);
                 if ((data1StrRead[2] & 0x01) == 0)
@@ -775,8 +757,6 @@ namespace Flash
 
             for (int count = 0; count < dataArr_Length; count++)
             {
-                Stopwatch stopwatch = new Stopwatch();
-                stopwatch.Start();
                 byte[] data_mem = new byte[BUFFER_SIZE];
                 for (int count2 = 0; count2 < BUFFER_SIZE; count2++)
                 {
@@ -802,10 +782,7 @@ namespace Flash
                 data2Str[0] = 0x02;
 
 
-                if (ArrayCompare(data_cmp, data_mem, BUFFER_SIZE) == true)
-                {
-                }
-                else
+                if (ArrayCompare(data_cmp, data_mem, BUFFER_SIZE) == false)
                 {
 
 
@@ -828,7 +805,7 @@ namespace Flash
                         while (status_busy == 200)
                         {
                             status_busy = Promact_isApi.ps_collect_resp(wait_status, ref count_busy, ref length_busy, 1);
-                            Promact_isApi.ps_collect_spi_read(wait_status, ref current_status, (uint)3, data1StrRead);
+                            Promact_isApi.ps_collect_spi_read(wait_status, ref current_status, 3, data1StrRead);
                         }
                         Promact_isApi.ps_queue_destroy(queue);
                         if (((data1StrRead[2]) & 0x01) == 0)
@@ -855,13 +832,11 @@ namespace Flash
                     queue = Promact_isApi.ps_queue_create(conn, 2);
                     Promact_isApi.ps_queue_clear(queue);
                     Promact_isApi.ps_queue_spi_oe(queue, 1);
-                    Promact_isApi.ps_queue_spi_write(queue, PromiraSpiIOMode.PS_SPI_IO_STANDARD, 8, 256 + 4, data4Str_2);
+                    Promact_isApi.ps_queue_spi_write(queue, PromiraSpiIOMode.PS_SPI_IO_STANDARD, 8, BUFFER_SIZE + 4, data4Str_2);
                     byte queue_timeout = 0x02;
                     int submit_status = Promact_isApi.ps_queue_submit(queue, channel, 0, ref queue_timeout);
 
                     Promact_isApi.ps_queue_destroy(queue);
-
-                    stopwatch.Stop();
                 }
             }
             return 0;
