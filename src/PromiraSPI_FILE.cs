@@ -110,12 +110,12 @@ namespace Flash
         {
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
-            int A = ReadSPIDataAndCompareBase(fileName, ref dataOutput, ref dataOutput_length, ref dataFileOut, ref dataFileOut_length);
+            int result = ReadSPIDataAndCompareBase(fileName, ref dataOutput, ref dataOutput_length, ref dataFileOut, ref dataFileOut_length);
             stopwatch.Stop();
             // Milliseconds are converted to seconds for the log.
             double dbSec = 1.0 * stopwatch.ElapsedMilliseconds / 1000;
             Console.WriteLine("ReadSPIDataAndCompare sec:{0}", dbSec);
-            return A;
+            return result;
         }
 
         public int ReadSPIDataAndCompareBase(string fileName, ref byte[] dataOutput, ref int dataOutput_length, ref byte[] dataFileOut, ref int dataFileOut_length)
@@ -266,12 +266,12 @@ namespace Flash
 
 
             //compare and get result
-            bool compareResutl = ArrayCompare(dataFile, dataReaded, dataFile_Length);
+            bool compareResult = ArrayCompare(dataFile, dataReaded, dataFile_Length);
             stopwatch_2.Stop();
             double dbSec_2 = 1.0 * stopwatch_2.ElapsedMilliseconds / 1000;
             Console.WriteLine("ReadSPIDataAndCompareBase sec:{0}", dbSec_2);
 
-            if (compareResutl == true)
+            if (compareResult == true)
             {
                 return 1;
             }
@@ -336,9 +336,9 @@ namespace Flash
         {
             for (int block_num = 0; block_num < length; block_num++)
             {
-                for (int block_cunt = 0; block_cunt < BUFFER_SIZE; block_cunt++)
+                for (int byte_num = 0; byte_num < BUFFER_SIZE; byte_num++)
                 {
-                    dataArr[block_num, block_cunt] = value;
+                    dataArr[block_num, byte_num] = value;
                 }
             }
         }
@@ -349,17 +349,17 @@ namespace Flash
         {
             for (int block_num = 0; block_num < length; block_num++)
             {
-                for (int block_cunt = 0; block_cunt < BUFFER_SIZE; block_cunt++)
+                for (int byte_num = 0; byte_num < BUFFER_SIZE; byte_num++)
                 {
-                    if (block_cunt % 2 == 0)
+                    if (byte_num % 2 == 0)
                     {
-                        Console.Write("{0:x2}", dataArr[block_num, block_cunt]);
+                        Console.Write("{0:x2}", dataArr[block_num, byte_num]);
                     }
                     else
                     {
-                        Console.Write("{0:x2} ", dataArr[block_num, block_cunt]);
+                        Console.Write("{0:x2} ", dataArr[block_num, byte_num]);
                     }
-                    if (block_cunt % 16 == 15)
+                    if (byte_num % 16 == 15)
                         Console.Write("\n");
                 }
                 Console.Write("\n");
